@@ -115,6 +115,7 @@ public class JobTests : GameTest
             Engine.Run(10);
             Assert.True(ai.currentDir.x < 0);
         }
+        Assert.True(drunk.transform.position.x < 17);
         drunk.transform.position = Vector3.zero;
         ai.speed = 0.1f;
         var headings = new List<Vector2>();

@@ -24,7 +24,7 @@ static void trace(const char *format, ...)
     if (!debug_log) return;
     va_list args;
     va_start(args, format);
-    fprintf(stderr, "[wla] ");
+    fprintf(stderr, "[wla stand-in] ");
     vfprintf(stderr, format, args);
     fprintf(stderr, "\n");
     va_end(args);
@@ -116,6 +116,7 @@ int AAAC_SetRegisterValue(const char *page, const char *socket, double value)
 
 unsigned AAAC_GetAudioOutputStereo16bit(short *destination, int num_sample_pairs)
 {
+    trace("AAAC_GetAudioOutputStereo16bit(%d)", num_sample_pairs);
     memset(destination, 0, sizeof(short) * 2 * (size_t)num_sample_pairs);
     last_result = running ? AVALON_SUCCESS : AVALON_IS_SHUT_DOWN;
     return running ? (unsigned)num_sample_pairs : 0;
@@ -123,11 +124,16 @@ unsigned AAAC_GetAudioOutputStereo16bit(short *destination, int num_sample_pairs
 
 float AAAC_GetNextSample(void)
 {
+    trace("AAAC_GetNextSample()");
     last_result = running ? AVALON_SUCCESS : AVALON_IS_SHUT_DOWN;
     return 0.0f;
 }
 
-int AAAC_GetLastNextSampleResult(void) { return running ? last_result : AVALON_IS_SHUT_DOWN; }
+int AAAC_GetLastNextSampleResult(void)
+{
+    trace("AAAC_GetLastNextSampleResult()");
+    return running ? last_result : AVALON_IS_SHUT_DOWN;
+}
 
 void AAAC_TransportPlay(void) { trace("AAAC_TransportPlay()"); playing = running; }
 
