@@ -17,6 +17,7 @@ namespace UnityEngine
         internal static readonly HashSet<GameObject> kept = new HashSet<GameObject>();
         static readonly HashSet<Type> scriptTypes = new HashSet<Type>();
         static readonly Dictionary<FieldInfo, object> initialStatics = new Dictionary<FieldInfo, object>();
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>Builds each scene by name, as Unity loads a scene file.</summary>
         public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -85,16 +86,17 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++)
             {
                 Time.time += Time.deltaTime;
-                List<MonoBehaviour> scripts = Components().OfType<MonoBehaviour>().ToList();
+                List<Component> all = Components().ToList();
+                List<MonoBehaviour> scripts = all.OfType<MonoBehaviour>().ToList();
                 foreach (MonoBehaviour s in scripts)
                     if (Live(s) && !s.started) { s.started = true; Send(s, "Start"); }
                 foreach (MonoBehaviour s in scripts)
                     if (Live(s)) Send(s, "FixedUpdate");
-                foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+                foreach (Rigidbody body in all.OfType<Rigidbody>())
                     body.transform.position += body.velocity * Time.fixedDeltaTime;
                 foreach (MonoBehaviour s in scripts)
                     if (Live(s)) Send(s, "Update");
-                foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>())
+                foreach (AudioSource source in all.OfType<AudioSource>())
                     if (source.enabled && source.isPlaying && source.clip.reader != null)
                         source.clip.reader(new float[(int)(source.clip.frequency * Time.deltaTime) * source.clip.channels]);
                 Input.released.Clear();
@@ -127,7 +129,8 @@ namespace UnityEngine
         /// <summary>Calls a script's message method; an exception is logged and the frame goes on, as in Unity.</summary>
         static void Send(MonoBehaviour s, string message)
         {
-            MethodInfo m = s.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
+            if (!messages.TryGetValue((s.GetType(), message), out MethodInfo m))
+                messages[(s.GetType(), message)] = m = s.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
             try { m?.Invoke(s, null); }
             catch (TargetInvocationException e) { Console.WriteLine(e.InnerException); }
         }

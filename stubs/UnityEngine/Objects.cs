@@ -138,12 +138,11 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        internal Transform parentNode;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
 
-        public Transform parent => parentNode;
+        public Transform parent { get; private set; }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -152,8 +151,8 @@ namespace UnityEngine
         {
             Vector3 p = position;
             Quaternion r = rotation;
-            if (parentNode is null) Engine.roots.Remove(gameObject); else parentNode.children.Remove(this);
-            parentNode = newParent;
+            if (parent is null) Engine.roots.Remove(gameObject); else parent.children.Remove(this);
+            parent = newParent;
             if (newParent is null) Engine.roots.Add(gameObject); else newParent.children.Add(this);
             position = p;
             rotation = r;
@@ -161,14 +160,14 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => parentNode is null ? localPosition : parentNode.position + parentNode.rotation * localPosition;
-            set => localPosition = parentNode is null ? value : Quaternion.Inverse(parentNode.rotation) * (value - parentNode.position);
+            get => parent is null ? localPosition : parent.position + parent.rotation * localPosition;
+            set => localPosition = parent is null ? value : Quaternion.Inverse(parent.rotation) * (value - parent.position);
         }
 
         public Quaternion rotation
         {
-            get => parentNode is null ? localRotation : parentNode.rotation * localRotation;
-            set => localRotation = parentNode is null ? value : Quaternion.Inverse(parentNode.rotation) * value;
+            get => parent is null ? localRotation : parent.rotation * localRotation;
+            set => localRotation = parent is null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
 
         /// <summary>Turns by Euler angles about the object's own axes.</summary>
