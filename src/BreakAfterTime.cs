@@ -275,8 +275,8 @@ public class BreakAfterTime : MonoBehaviour
         Rigidbody rigidbody = GetComponent<Rigidbody>();
         if(rigidbody && makeHeavy)
         {
-            // Overwrites the mass saved by heavy issues; with makeHeavy, Fix restores this value.
-            originalMass = rigidbody.mass;
+            // Heavy issues have already saved the mass; with makeHeavy, Fix restores this value.
+            if (!isHeavy) originalMass = rigidbody.mass;
             rigidbody.mass = 1000000;
         }
     }

@@ -419,9 +419,8 @@ public class WeloveAudioPlayer : MonoBehaviour
 		_GetAudioOutputStereo16bit(destination, data.Length/2);
 		for(int ii = 0; ii<data.Length; ++ii)
 		{
-			// The scale divisor is 16383, not 32768. For example, a full-scale 32767 maps to about
-			// 2.0, so loud samples can exceed the [-1,1] range.
-			data[ii] = destination[ii] / 16383.0f;
+			// Dividing by 32768 maps the 16-bit range onto [-1,1).
+			data[ii] = destination[ii] / 32768.0f;
 		}
 	}
 #endregion // Private members

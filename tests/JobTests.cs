@@ -48,6 +48,10 @@ public class JobTests : GameTest
         Assert.Equal(1, breaks.speedOverride);
         Assert.Equal(1, Find<Rigidbody>("Robot1").mass);
         Assert.InRange(breaks.remaining, breaks.minTime, breaks.maxTime);
+        breaks.makeHeavy = true;
+        breaks.Break();
+        breaks.Fix();
+        Assert.Equal(1, Find<Rigidbody>("Robot1").mass);
     }
 
     [Fact]
