@@ -72,12 +72,10 @@ public class Healer : MonoBehaviour
         {
             if(robot.IsBroken())
             {
-                // Holds the plain distance despite the name; it is compared to healDistance and
-                // panic radii in world units.
-                float sqrDistance = (robot.transform.position - transform.position).magnitude;
-                if (sqrDistance < closestDist)
+                float distance = (robot.transform.position - transform.position).magnitude;
+                if (distance < closestDist)
                 {
-                    closestDist = sqrDistance;
+                    closestDist = distance;
                     closest = robot;
                 }
             }
