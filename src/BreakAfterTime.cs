@@ -167,18 +167,16 @@ public class BreakAfterTime : MonoBehaviour
                 break;
             case MentalIssue.Depression:
                 speedOverride = 0.0f;
-                Rigidbody rigb = GetComponent<Rigidbody>();
-                originalMass = rigb.mass;
+                originalMass = rb.mass;
                 // A mass above 1000 is what Movement treats as an obstacle, so the player cannot
                 // push through a frozen robot.
-                rigb.mass = 1000000;
+                rb.mass = 1000000;
                 isHeavy = true;
                 break;
             case MentalIssue.Panic:
                 speedOverride = 0.0f;
-                Rigidbody rigb2 = GetComponent<Rigidbody>();
-                originalMass = rigb2.mass;
-                rigb2.mass = 1000000;
+                originalMass = rb.mass;
+                rb.mass = 1000000;
                 isHeavy = true;
                 break;
             case MentalIssue.Anxiety:
@@ -243,9 +241,9 @@ public class BreakAfterTime : MonoBehaviour
                     {
                         jitterTimeleft = jitterLongInterval;
 
-                        Vector2 jamp2d = new Vector2(b.center.x + b.extents.x * UnityEngine.Random.Range(-1.0f, 1.0f), b.center.z + b.extents.z * UnityEngine.Random.Range(-1.0f, 1.0f));
+                        Vector2 jump2d = new Vector2(b.center.x + b.extents.x * UnityEngine.Random.Range(-1.0f, 1.0f), b.center.z + b.extents.z * UnityEngine.Random.Range(-1.0f, 1.0f));
                         Debug.DrawLine(transform.position, destinationOverride, Color.cyan, 1.0f);
-                        destinationOverride = new Vector3(jamp2d.x, 0, jamp2d.y);
+                        destinationOverride = new Vector3(jump2d.x, 0, jump2d.y);
                         speedOverride = 1.0f;
                     }
                     else
