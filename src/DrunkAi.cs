@@ -24,7 +24,7 @@ public class DrunkAi : MonoBehaviour
         if(timeLeft < 0)
         {
             timeLeft = UnityEngine.Random.Range(timeMin, timeMax);
-            if (!!targetArea && !targetArea.bounds.Contains(transform.position))
+            if (targetArea && !targetArea.bounds.Contains(transform.position))
             {
                 Vector2 target2d = new Vector2(targetArea.bounds.center.x + targetArea.bounds.extents.x * UnityEngine.Random.Range(-1.0f, 1.0f), targetArea.bounds.center.z + targetArea.bounds.extents.z * UnityEngine.Random.Range(-1.0f, 1.0f));
                 currentDir = (target2d - new Vector2(transform.position.x, transform.position.z)).normalized;

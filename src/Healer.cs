@@ -110,7 +110,7 @@ public class Healer : MonoBehaviour
         {
             Debug.Log("Try to fix");
             // Only the single nearest broken robot can be fixed, and only within healDistance.
-            if (!!closest && closestDist < healDistance)
+            if (closest && closestDist < healDistance)
             {
                 closest.Fix();
                 PlaySound("Fix");

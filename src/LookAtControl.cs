@@ -29,11 +29,11 @@ public class LookAtControl : MonoBehaviour
 
         RobotLogic rl = GetComponent<RobotLogic>();
         BreakAfterTime breakTime = GetComponent<BreakAfterTime>();
-        if (!!rl && !!breakTime)
+        if (rl && breakTime)
         {
             // A working robot faces its station's water target, with a random unit offset each
             // frame making it twitch.
-            if(!!rl.station && !breakTime.IsBroken())
+            if(rl.station && !breakTime.IsBroken())
             {
                 Vector3 position = rl.station.waterTarget.transform.position;
                 Vector2 jitter2d =  UnityEngine.Random.insideUnitCircle.normalized;

@@ -23,7 +23,7 @@ public class Movement : MonoBehaviour
         // the hit distance to stop short of contact.
         foreach (RaycastHit hit in GetComponent<Rigidbody>().SweepTestAll(dir3d, speedNow))
         {
-            if (!!hit.rigidbody && hit.rigidbody.mass > 1000)
+            if (hit.rigidbody && hit.rigidbody.mass > 1000)
             {
                 Debug.Log("HIT");
                 Debug.DrawLine(transform.position, transform.position + dir3d);

@@ -32,7 +32,7 @@ public class RobotLogic : MonoBehaviour
             {
                 score.ChangeScore(scoreWhenBroken);
             }
-            else if (!!station)
+            else if (station)
             {
                 score.ChangeScore(scoreWhenWorking);
             }
@@ -53,13 +53,13 @@ public class RobotLogic : MonoBehaviour
         BreakAfterTime breakTime = GetComponent<BreakAfterTime>();
         if(!station)
         {
-            if(!!nextStation)
+            if(nextStation)
             {
                 if(!nextStation.HasSpace())
                 {
                     nextStation = null;
                 }
-                if (!!nextStation && nextStation.StartWork(this))
+                if (nextStation && nextStation.StartWork(this))
                 {
                     station = nextStation;
                     nextStation = null;
@@ -93,7 +93,7 @@ public class RobotLogic : MonoBehaviour
 
                 nextStation = best;
 
-                if (!!nextStation)
+                if (nextStation)
                 {
                     GetComponent<MoveAI>().SetTarget(nextStation.GetComponent<BoxCollider>().bounds);
                 }

@@ -40,7 +40,7 @@ public class RobotVisuals : MonoBehaviour
             }
         }
 
-        if (!!rl && !!bAt)
+        if (rl && bAt)
         {
             // Work particles run only for a healthy robot that has a station.
             if(bAt.IsBroken() || !rl.station)
