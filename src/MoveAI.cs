@@ -38,9 +38,7 @@ public class MoveAI : MonoBehaviour {
                 Vector2 moveTowards = new Vector2(targetArea.center.x + targetArea.extents.x * Random.Range(-1.0f, 1.0f), targetArea.center.z + targetArea.extents.z * Random.Range(-1.0f, 1.0f));
 
                 Vector2 moveVectorDirection = (moveTowards - new Vector2(transform.position.x, transform.position.z)).normalized;
-                Vector2 speedNormalized = moveVectorDirection * speed * Time.fixedDeltaTime;
-
-                moveVector = speedNormalized;
+                moveVector = moveVectorDirection * speed * Time.fixedDeltaTime;
             }
             else {
                 hasTarget = false;

@@ -22,7 +22,7 @@ public class Spawner : MonoBehaviour
         
         if(totalSpawned < spawnLimit) {
 
-            GameObject build = Instantiate(toSpawn, transform.position, transform.rotation);
+            Instantiate(toSpawn, transform.position, transform.rotation);
             
  
          totalSpawned++;

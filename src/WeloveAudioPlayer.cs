@@ -134,9 +134,7 @@ public class WeloveAudioPlayer : MonoBehaviour
 
         // JsonUtility fills only fields whose names match the JSON keys, so PatternsList field
         // names must follow the engine's output.
-        PatternsList DeserializedData = JsonUtility.FromJson<PatternsList>(sb.ToString());
-
-        return DeserializedData;
+        return JsonUtility.FromJson<PatternsList>(sb.ToString());
     }
 
     //-----------------------------------------------------------------------------------------
@@ -148,9 +146,7 @@ public class WeloveAudioPlayer : MonoBehaviour
         // Same 2048-character limit as the patterns query.
         _GetActivePagesAsJson(sb, 2048);
 
-        ActivePageList DeserializedData = JsonUtility.FromJson<ActivePageList>(sb.ToString());
-
-        return DeserializedData;
+        return JsonUtility.FromJson<ActivePageList>(sb.ToString());
     }
 
     //-----------------------------------------------------------------------------------------
