@@ -332,7 +332,7 @@ public class WeloveAudioPlayer : MonoBehaviour
 	static extern bool	_SetRegisterValue([MarshalAs(UnmanagedType.LPStr)] string page_name, [MarshalAs(UnmanagedType.LPStr)] string socket_name, double value);
 	
 	[DllImport("wla", EntryPoint = "AAAC_GetAudioOutputStereo16bit", CallingConvention = CallingConvention.Cdecl)]
-	static extern uint	_GetAudioOutputStereo16bit([Out] short[] desination, int num_sample_pairs);
+	static extern uint	_GetAudioOutputStereo16bit([Out] short[] destination, int num_sample_pairs);
 
 	[DllImport("wla", EntryPoint = "AAAC_GetNextSample")]
 	static extern float	_GetNextSample();
